@@ -1,0 +1,114 @@
+using Microsoft.Phone.Controls;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Resources;
+using Microsoft.Phone.Tasks;
+using System.IO;
+using Facebook;
+using System.Collections.Generic;
+using System.Windows.Media.Imaging;
+
+namespace FacebookApi_Welvetia
+{
+    public partial class page_image : PhoneApplicationPage
+    {
+        private FacebookClient fbClient;
+        /// <summary>
+        /// The chooser is created in the constructor so that Completed is attached again when the
+        /// page is rebuilt on return from the camera.
+        /// </summary>
+        private CameraCaptureTask pct;
+        private string publishImage = "";
+        
+        public page_image()
+        {
+            InitializeComponent();
+            //Create a client.
+
+            fbClient = new FacebookClient(App._accessToken);
+
+            //Create Image choose component.
+            pct = new CameraCaptureTask();
+            pct.Completed += new EventHandler<PhotoResult>(image_Completed);
+        }
+
+        private void btn_postPublish_Click(object sender, RoutedEventArgs e)
+        {
+            // If the box is unchecked and no photo has been taken, source stays empty.
+            string source = "";
+            //Determine source of image from imageSource altneratives 1 or 2.
+            if (checkBox_imageSource_1.IsChecked == true)
+                source = text_publishImageSource.Text;
+
+            else if (checkBox_imageSource_1.IsChecked == false && publishImage != "")
+                source = publishImage;
+
+            string imageText = text_publishImageText.Text;
+
+            Uri uri = new Uri(source, UriKind.RelativeOrAbsolute);
+
+            StreamResourceInfo sri = null;
+
+            sri = Application.GetResourceStream(uri);
+            try
+            {
+                // The buffer is sized to the whole stream and filled by one Read. A length above
+                // Int32.MaxValue makes Convert.ToInt32 throw, which the catch handles.
+                byte[] data = new byte[sri.Stream.Length];
+
+                sri.Stream.Read(data, 0, Convert.ToInt32(sri.Stream.Length));
+
+                // FileName repeats the source path, and the content type is always image/jpg
+                // whatever the file really is.
+                var media = new FacebookMediaObject 
+                {
+                    FileName = source,
+                    ContentType = "image/jpg"
+                };
+
+                //The image's source file.
+                media.SetValue(data);
+
+                var parameters = new Dictionary<string, object>();
+                //Get the user's token
+                parameters.Add("access_token", App._accessToken);
+                //Upload image to the album
+                parameters.Add("source", media);
+                //Image's text.
+                parameters.Add("message", imageText);
+
+                // For example, album id 123 gives the path "/123/photos".
+                fbClient.PostAsync("/" + App._albumId + "/photos", parameters);
+                MessageBox.Show("Image has been posted successfully..");
+                
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Sorry, there's an error occured, please try again.");
+            }
+        }
+
+        private void btn_publishImageBrowse_Click(object sender, RoutedEventArgs e)
+        {
+            pct.Show();
+        }
+
+        private void image_Completed(object sender, PhotoResult e)
+        {
+            if (e.TaskResult == TaskResult.OK)
+            {
+                //Create a bitmaap to show the image.
+                BitmapImage image = new BitmapImage();
+                image.SetSource(e.ChosenPhoto);
+                // Only the file name is kept, and publishing reads it back through
+                // GetResourceStream.
+                publishImage = e.OriginalFileName;
+                // Unchecking the box makes the next publish use the camera photo instead of the
+                // typed source.
+                checkBox_imageSource_1.IsChecked = false;
+                imageBox_1.Source = image;
+            }
+        }
+    }
+}

@@ -42,13 +42,15 @@ public static class Phone
         {
             var args = new CancelEventArgs();
             page.OnBackKeyPress(args);
-            if (!args.Cancel && !app.RootFrame.CanGoBack)
-            {
-                Close(app);
-                return false;
-            }
             if (!args.Cancel)
+            {
+                if (!app.RootFrame.CanGoBack)
+                {
+                    Close(app);
+                    return false;
+                }
                 app.RootFrame.GoBack();
+            }
         }
         Show(app);
         return true;

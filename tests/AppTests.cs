@@ -35,6 +35,17 @@ public class AppTests
         return output.ToString().Substring(output.ToString().LastIndexOf("===="));
     }
 
+    // Taps Publish on the page that the button opens, with nothing to send: the message shows and
+    // the Graph stand-in gets nothing.
+    void PublishingNothingIsRefused(string button, string message, Func<int> sent)
+    {
+        Run("tap btn_login", "back", "tap " + button);
+        var before = sent();
+        Run("tap btn_postPublish");
+        Assert.Contains("MessageBox: " + message, output.ToString());
+        Assert.Equal(before, sent());
+    }
+
     static string WriteFile(int size)
     {
         var path = Path.GetTempFileName();
@@ -103,11 +114,7 @@ public class AppTests
     [Fact]
     public void PublishPostSendsTheTextAndRefusesAnEmptyOne()
     {
-        Run("tap btn_login", "back", "tap btn_publishPost");
-        var posts = GraphServer.Posts.Count;
-        Run("tap btn_postPublish");
-        Assert.Contains("MessageBox: Message input can not be empty.", output.ToString());
-        Assert.Equal(posts, GraphServer.Posts.Count);
+        PublishingNothingIsRefused("btn_publishPost", "Message input can not be empty.", () => GraphServer.Posts.Count);
 
         Run("type text_publishPost Hello from the phone", "tap btn_postPublish");
         Assert.Contains("MessageBox: Post has been posted successfully..", output.ToString());
@@ -117,11 +124,7 @@ public class AppTests
     [Fact]
     public void PublishImageUploadsTheTypedSourceAndRefusesOneThatNamesNoFile()
     {
-        Run("tap btn_login", "back", "tap btn_publishImage");
-        var photos = GraphServer.Photos.Count;
-        Run("tap btn_postPublish");
-        Assert.Contains("MessageBox: Sorry, there's an error occured, please try again.", output.ToString());
-        Assert.Equal(photos, GraphServer.Photos.Count);
+        PublishingNothingIsRefused("btn_publishImage", "Sorry, there's an error occured, please try again.", () => GraphServer.Photos.Count);
 
         var path = WriteFile(3000);
         Run("type text_publishImageText A photo", "type text_publishImageSource " + path, "tap btn_postPublish");

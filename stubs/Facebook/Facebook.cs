@@ -31,7 +31,7 @@ namespace Facebook
         public void PostAsync(string path, IDictionary<string, object> parameters)
         {
             var all = WithToken(parameters);
-            HttpContent content = new FormUrlEncodedContent(all.Select(p => KeyValuePair.Create(p.Key, Convert.ToString(p.Value))));
+            HttpContent content;
             if (all.Values.Any(v => v is FacebookMediaObject))
             {
                 var form = new MultipartFormDataContent();
@@ -46,6 +46,8 @@ namespace Facebook
                         form.Add(new StringContent(Convert.ToString(p.Value)), p.Key);
                 content = form;
             }
+            else
+                content = new FormUrlEncodedContent(all.Select(p => KeyValuePair.Create(p.Key, Convert.ToString(p.Value))));
             Send(new HttpRequestMessage(HttpMethod.Post, Graph(path)) { Content = content });
         }
 

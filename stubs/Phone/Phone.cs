@@ -16,6 +16,8 @@ namespace Microsoft.Phone.Controls
     public class PhoneApplicationFrame : FrameworkElement
     {
         readonly Stack<PhoneApplicationPage> backStack = new();
+        readonly NavigationService navigationService;
+        public PhoneApplicationFrame() { navigationService = new NavigationService(this); }
         public object Content { get; private set; }
         public bool CanGoBack => backStack.Count > 0;
         public event EventHandler<NavigationEventArgs> Navigated;
@@ -38,7 +40,7 @@ namespace Microsoft.Phone.Controls
         void Show(PhoneApplicationPage page, Uri source)
         {
             Content = page;
-            page.NavigationService = new NavigationService(this);
+            page.NavigationService = navigationService;
             Navigated?.Invoke(this, new NavigationEventArgs(source));
             foreach (var element in page.Descendants().ToList())
                 element.OnLoaded();

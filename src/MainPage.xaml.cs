@@ -73,7 +73,7 @@ namespace FacebookApi_Welvetia
                         });
                     }
                     else
-                        MessageBox.Show(arg.Error.Message);
+                        Dispatcher.BeginInvoke(() => MessageBox.Show(arg.Error.Message));
                 };
 
                 // Only the listed fields are returned. first_name and last_name appear only in the

@@ -100,7 +100,7 @@ namespace FacebookApi_Welvetia
                     });
                 }
                 else
-                    MessageBox.Show(e.Error.Message);
+                    Dispatcher.BeginInvoke(() => MessageBox.Show(e.Error.Message));
             };
             fbClient.GetAsync("/me");
         }

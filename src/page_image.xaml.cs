@@ -20,6 +20,7 @@ namespace FacebookApi_Welvetia
         /// </summary>
         private CameraCaptureTask pct;
         private string publishImage = "";
+        private byte[] publishPhoto;
         
         public page_image()
         {
@@ -31,6 +32,9 @@ namespace FacebookApi_Welvetia
             //Create Image choose component.
             pct = new CameraCaptureTask();
             pct.Completed += new EventHandler<PhotoResult>(image_Completed);
+            // The reply arrives off the UI thread, so its outcome is shown through the Dispatcher.
+            fbClient.PostCompleted += (o, e) => Dispatcher.BeginInvoke(() => MessageBox.Show(e.Error == null
+                ? "Image has been posted successfully.." : "Sorry, there's an error occured, please try again."));
         }
 
         private void btn_postPublish_Click(object sender, RoutedEventArgs e)
@@ -46,13 +50,16 @@ namespace FacebookApi_Welvetia
 
             string imageText = text_publishImageText.Text;
 
-            Uri uri = new Uri(source, UriKind.RelativeOrAbsolute);
-
             StreamResourceInfo sri = null;
-
-            sri = Application.GetResourceStream(uri);
             try
             {
+                Uri uri = new Uri(source, UriKind.RelativeOrAbsolute);
+
+                // The camera's photo is not in the app package, so it is read from the bytes kept
+                // when it was taken.
+                sri = checkBox_imageSource_1.IsChecked == false && publishPhoto != null
+                    ? new StreamResourceInfo(new MemoryStream(publishPhoto), null) : Application.GetResourceStream(uri);
+
                 // The buffer is sized to the whole stream and filled by one Read. A length above
                 // Int32.MaxValue makes Convert.ToInt32 throw, which the catch handles.
                 byte[] data = new byte[sri.Stream.Length];
@@ -80,12 +87,16 @@ namespace FacebookApi_Welvetia
 
                 // For example, album id 123 gives the path "/123/photos".
                 fbClient.PostAsync("/" + App._albumId + "/photos", parameters);
-                MessageBox.Show("Image has been posted successfully..");
                 
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Sorry, there's an error occured, please try again.");
+            }
+            finally
+            {
+                if (sri != null)
+                    sri.Stream.Close();
             }
         }
 
@@ -101,8 +112,10 @@ namespace FacebookApi_Welvetia
                 //Create a bitmaap to show the image.
                 BitmapImage image = new BitmapImage();
                 image.SetSource(e.ChosenPhoto);
-                // Only the file name is kept, and publishing reads it back through
-                // GetResourceStream.
+                // The photo's bytes are kept for publishing; its file name becomes the upload's.
+                publishPhoto = new byte[e.ChosenPhoto.Length];
+                e.ChosenPhoto.Position = 0;
+                e.ChosenPhoto.Read(publishPhoto, 0, publishPhoto.Length);
                 publishImage = e.OriginalFileName;
                 // Unchecking the box makes the next publish use the camera photo instead of the
                 // typed source.

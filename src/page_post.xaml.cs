@@ -15,6 +15,9 @@ namespace FacebookApi_Welvetia
         {
             InitializeComponent();
             fbClient = new FacebookClient(App._accessToken);
+            // The reply arrives off the UI thread, so its outcome is shown through the Dispatcher.
+            fbClient.PostCompleted += (o, e) => Dispatcher.BeginInvoke(() => MessageBox.Show(e.Error == null
+                ? "Post has been posted successfully.." : "Sorry, there's an error occured, please try again."));
         }
 
         private void btn_postPublish_Click(object sender, RoutedEventArgs e)
@@ -31,9 +34,8 @@ namespace FacebookApi_Welvetia
                     parameters.Add("access_token", App._accessToken);
                     parameters.Add("message", msg);
                     // PostAsync returns before the server replies, so the catch below only sees
-                    // errors raised while the request is being started.
+                    // errors raised while the request is being started; PostCompleted shows the reply.
                     fbClient.PostAsync("/me/feed", parameters);
-                    MessageBox.Show("Post has been posted successfully..");
                 }
                 catch (Exception ex)
                 {

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Threading;
 using FacebookApi_Welvetia;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Phone.Controls;
@@ -35,15 +36,29 @@ public class AppTests
         return output.ToString().Substring(output.ToString().LastIndexOf("===="));
     }
 
-    // Taps Publish on the page that the button opens, with nothing to send: the message shows and
-    // the Graph stand-in gets nothing.
-    void PublishingNothingIsRefused(string button, string message, Func<int> sent)
+    // Gives the lines, then taps Publish: the message shows and the Graph stand-in keeps nothing.
+    void PublishIsRefused(string message, Func<int> sent, params string[] lines)
     {
-        Run("tap btn_login", "back", "tap " + button);
+        Run(lines);
         var before = sent();
+        var shown = output.ToString().Length;
         Run("tap btn_postPublish");
-        Assert.Contains("MessageBox: " + message, output.ToString());
+        Assert.Contains("MessageBox: " + message, output.ToString().Substring(shown));
         Assert.Equal(before, sent());
+    }
+
+    // The browser on page_Login lands on the redirect with these parameters.
+    void Redirect(string parameters)
+    {
+        var browser = (WebBrowser)((FrameworkElement)app.RootFrame.Content).FindName("web_Browser");
+        browser.Navigate(new Uri(graph + "connect/login_success.html" + parameters));
+        Dispatcher.Run();
+    }
+
+    static void ExpireToken()
+    {
+        lock (GraphServer.Tokens)
+            GraphServer.Tokens.Remove(App._accessToken);
     }
 
     static string WriteFile(int size)
@@ -88,8 +103,7 @@ public class AppTests
     public void ARedirectWithAnErrorShowsItsDescriptionAndStaysLoggedOut()
     {
         Run("tap btn_login");
-        var browser = (WebBrowser)((FrameworkElement)app.RootFrame.Content).FindName("web_Browser");
-        browser.Navigate(new Uri(graph + "connect/login_success.html?error=access_denied&error_description=The+user+denied+your+request."));
+        Redirect("?error=access_denied&error_description=The+user+denied+your+request.");
         Assert.Contains("MessageBox: The user denied your request.", output.ToString());
         Assert.False(App._loggedIn);
     }
@@ -97,10 +111,12 @@ public class AppTests
     [Fact]
     public void ATokenThatGraphDidNotIssueShowsItsError()
     {
-        App._loggedIn = true;
-        App._accessToken = "not-issued";
-        Run();
+        Run("tap btn_login");
+        Redirect("#access_token=not-issued&expires_in=0");
         Assert.Contains("MessageBox: Invalid OAuth access token.", output.ToString());
+
+        Run("back");
+        Assert.Equal(2, output.ToString().Split("MessageBox: Invalid OAuth access token.").Length - 1);
     }
 
     [Fact]
@@ -114,17 +130,24 @@ public class AppTests
     [Fact]
     public void PublishPostSendsTheTextAndRefusesAnEmptyOne()
     {
-        PublishingNothingIsRefused("btn_publishPost", "Message input can not be empty.", () => GraphServer.Posts.Count);
+        Func<int> posts = () => GraphServer.Posts.Count;
+        PublishIsRefused("Message input can not be empty.", posts, "tap btn_login", "back", "tap btn_publishPost");
 
         Run("type text_publishPost Hello from the phone", "tap btn_postPublish");
         Assert.Contains("MessageBox: Post has been posted successfully..", output.ToString());
         Assert.Equal("Hello from the phone", GraphServer.Posts.Last());
+
+        ExpireToken();
+        PublishIsRefused("Sorry, there's an error occured, please try again.", posts);
     }
 
     [Fact]
     public void PublishImageUploadsTheTypedSourceAndRefusesOneThatNamesNoFile()
     {
-        PublishingNothingIsRefused("btn_publishImage", "Sorry, there's an error occured, please try again.", () => GraphServer.Photos.Count);
+        const string sorry = "Sorry, there's an error occured, please try again.";
+        Func<int> photos = () => GraphServer.Photos.Count;
+        PublishIsRefused(sorry, photos, "tap btn_login", "back", "tap btn_publishImage");
+        PublishIsRefused(sorry, photos, "type text_publishImageSource http://my host/a.jpg");
 
         var path = WriteFile(3000);
         Run("type text_publishImageText A photo", "type text_publishImageSource " + path, "tap btn_postPublish");
@@ -132,6 +155,9 @@ public class AppTests
         var photo = GraphServer.Photos.Last();
         Assert.Equal(("YOUR_ALBUM_ID", path, "A photo"), (photo.Album, photo.FileName, photo.Message));
         Assert.Equal(File.ReadAllBytes(path), photo.Bytes);
+
+        ExpireToken();
+        PublishIsRefused(sorry, photos);
     }
 
     [Fact]
@@ -144,7 +170,10 @@ public class AppTests
         Assert.Contains("[ ] checkBox_imageSource_1\n", screen);
         Assert.Contains("imageBox_1: photo of 5000 bytes\n", screen);
 
+        // The photo is not in the app package: publishing must not need its file.
+        var bytes = File.ReadAllBytes(path);
+        File.Delete(path);
         Run("tap btn_postPublish");
-        Assert.Equal(File.ReadAllBytes(path), GraphServer.Photos.Last().Bytes);
+        Assert.Equal(bytes, GraphServer.Photos.Last().Bytes);
     }
 }

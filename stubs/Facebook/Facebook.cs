@@ -14,8 +14,9 @@ namespace Facebook
         public FacebookClient() { }
         public FacebookClient(string accessToken) { this.accessToken = accessToken; }
 
-        // Raised before GetAsync returns.
+        // Raised off the calling thread, as the SDK does, but before GetAsync or PostAsync returns.
         public event EventHandler<FacebookApiEventArgs> GetCompleted;
+        public event EventHandler<FacebookApiEventArgs> PostCompleted;
 
         internal static string Url(string real) => Environment.GetEnvironmentVariable("FACEBOOK_URL") ?? real;
 
@@ -25,7 +26,7 @@ namespace Facebook
         public void GetAsync(string path) => GetAsync(path, new Dictionary<string, object>());
 
         public void GetAsync(string path, IDictionary<string, object> parameters) =>
-            GetCompleted?.Invoke(this, Send(new HttpRequestMessage(HttpMethod.Get, Graph(path) + "?" + Query(WithToken(parameters)))));
+            Raise(GetCompleted, Send(new HttpRequestMessage(HttpMethod.Get, Graph(path) + "?" + Query(WithToken(parameters)))));
 
         // A FacebookMediaObject among the parameters makes the form multipart.
         public void PostAsync(string path, IDictionary<string, object> parameters)
@@ -48,8 +49,13 @@ namespace Facebook
             }
             else
                 content = new FormUrlEncodedContent(all.Select(p => KeyValuePair.Create(p.Key, Convert.ToString(p.Value))));
-            Send(new HttpRequestMessage(HttpMethod.Post, Graph(path)) { Content = content });
+            Raise(PostCompleted, Send(new HttpRequestMessage(HttpMethod.Post, Graph(path)) { Content = content }));
         }
+
+        // A thread of its own raises the event, and the call waits for it.
+        void Raise(EventHandler<FacebookApiEventArgs> completed, FacebookApiEventArgs e) =>
+            Task.Factory.StartNew(() => completed?.Invoke(this, e), CancellationToken.None,
+                TaskCreationOptions.LongRunning, TaskScheduler.Default).GetAwaiter().GetResult();
 
         static string Graph(string path) => Url("https://graph.facebook.com/") + path.TrimStart('/');
 

@@ -66,6 +66,7 @@ namespace System.Windows
         public UIElement RootVisual { get; set; }
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
+        internal readonly System.Threading.Thread Thread = System.Threading.Thread.CurrentThread;
         public Application() { Current = this; }
 
         // The app package's stand-in: the file at the uri's path, relative to the working folder
@@ -73,7 +74,7 @@ namespace System.Windows
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {
             var path = uriResource.IsAbsoluteUri ? uriResource.LocalPath : uriResource.OriginalString;
-            return File.Exists(path) ? new StreamResourceInfo(File.OpenRead(path)) : null;
+            return File.Exists(path) ? new StreamResourceInfo(File.OpenRead(path), null) : null;
         }
 
         internal static XElement Xaml(Assembly assembly, Uri uri) =>
@@ -124,8 +125,14 @@ namespace System.Windows
 
     public static class MessageBox
     {
-        // The phone shows the text until it is dismissed; here it is printed.
-        public static void Show(string messageBoxText) => Console.WriteLine("MessageBox: " + messageBoxText);
+        // The phone shows the text until it is dismissed; here it is printed. Only the UI thread may
+        // show it.
+        public static void Show(string messageBoxText)
+        {
+            if (System.Threading.Thread.CurrentThread != Application.Current.Thread)
+                throw new UnauthorizedAccessException("Invalid cross-thread access.");
+            Console.WriteLine("MessageBox: " + messageBoxText);
+        }
     }
 }
 
@@ -146,7 +153,7 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream) { Stream = stream; }
+        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; }
         public Stream Stream { get; }
     }
 }

@@ -18,7 +18,7 @@ namespace FacebookApi_Welvetia
         /// The chooser is created in the constructor so that Completed is attached again when the
         /// page is rebuilt on return from the camera.
         /// </summary>
-        private CameraCaptureTask pct;
+        private CameraCaptureTask cameraTask;
         private string publishImage = "";
         private byte[] publishPhoto;
         
@@ -30,8 +30,8 @@ namespace FacebookApi_Welvetia
             fbClient = new FacebookClient(App._accessToken);
 
             //Create Image choose component.
-            pct = new CameraCaptureTask();
-            pct.Completed += new EventHandler<PhotoResult>(image_Completed);
+            cameraTask = new CameraCaptureTask();
+            cameraTask.Completed += new EventHandler<PhotoResult>(image_Completed);
             // The reply arrives off the UI thread, so its outcome is shown through the Dispatcher.
             fbClient.PostCompleted += (o, e) => Dispatcher.BeginInvoke(() => MessageBox.Show(e.Error == null
                 ? "Image has been posted successfully.." : "Sorry, there's an error occured, please try again."));
@@ -102,7 +102,7 @@ namespace FacebookApi_Welvetia
 
         private void btn_publishImageBrowse_Click(object sender, RoutedEventArgs e)
         {
-            pct.Show();
+            cameraTask.Show();
         }
 
         private void image_Completed(object sender, PhotoResult e)

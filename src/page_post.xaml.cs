@@ -25,7 +25,7 @@ namespace FacebookApi_Welvetia
             //Fetch Message text.
             string msg = text_publishPost.Text;
             // Null or empty text is rejected before any request is built.
-            if(!string.IsNullOrEmpty(Convert.ToString(msg)))
+            if(!string.IsNullOrEmpty(msg))
             {
                 try
                 {

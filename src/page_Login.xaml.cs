@@ -107,7 +107,6 @@ namespace FacebookApi_Welvetia
 
         private void PhoneApplicationPage_BackKeyPress(object sender, CancelEventArgs e)
         {
-            App._accessToken = App._accessToken; 
         }
     }
 }
